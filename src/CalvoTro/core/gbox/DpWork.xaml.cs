@@ -45,8 +45,6 @@ namespace CalvoTro.core.gbox
                     //关闭启动界面
                     InstallOK okWin = new InstallOK();
                     okWin.ShowDialog();
-
-                    this.doCloseAll();
                 }
             };
 
