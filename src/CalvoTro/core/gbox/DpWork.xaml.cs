@@ -130,7 +130,7 @@ namespace CalvoTro.core.gbox
                     int tmp = ++count;
                     this.Dispatcher.Invoke(delegate
                     {
-                        if (this.nowStep == 4)
+                        if (this.nowStep == 201)
                         {
                             if (tmp % 2 == 0)
                             {
@@ -141,7 +141,7 @@ namespace CalvoTro.core.gbox
                                 DpWork.instance.txtLoadName.Content = "安装 deepSeek 模型资源。。";
                             }
                         }
-                        else if (this.nowStep == 5)
+                        else if (this.nowStep == 302)
                         {
                             if (tmp % 2 == 0)
                             {
@@ -152,7 +152,7 @@ namespace CalvoTro.core.gbox
                                 DpWork.instance.txtLoadName.Content = "安装 deepSeek 平台资源。。";
                             }
                         }
-                        else if (this.nowStep == 6)
+                        else if (this.nowStep == 301)
                         {
                             if (tmp % 2 == 0)
                             {
