@@ -23,10 +23,9 @@ namespace CalvoTro.core.utils
             }
             foreach (string line in File.ReadAllLines(CONF_FILE, Encoding.UTF8))
             {
-                int at = line.IndexOf('=');
-                if (at > 0 && line.Substring(0, at) == key)
+                if (line.StartsWith(key + "="))
                 {
-                    return line.Substring(at + 1);
+                    return line.Substring(key.Length + 1);
                 }
             }
             return "";
