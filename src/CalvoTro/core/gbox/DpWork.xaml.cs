@@ -35,12 +35,12 @@ namespace CalvoTro.core.gbox
 
             this.Closing += (sender, e) =>
             {
-                if (this.isFinish == false)
+                if (this.isFinish == false && this.isFail == false)
                 {
                     e.Cancel = true;
                     MessageBox.Show("正在安装，请稍后再试！");
                 }
-                else
+                else if (this.isFinish)
                 {
                     //关闭启动界面
                     InstallOK okWin = new InstallOK();
@@ -287,6 +287,7 @@ namespace CalvoTro.core.gbox
             catch (Exception err)
             {
                 Console.WriteLine(err.Message);
+                this.failWork(err.Message);
             }
         }
 
@@ -407,6 +408,7 @@ namespace CalvoTro.core.gbox
             catch (Exception err)
             {
                 Console.WriteLine("Chatbox start err : " + err.Message);
+                this.failWork(err.Message);
             }
         }
 
@@ -496,6 +498,19 @@ namespace CalvoTro.core.gbox
             }
         }
 
+        /// <summary>
+        /// 安装失败: 停止安装, 显示错误, 窗口可以关闭.
+        /// </summary>
+        void failWork(string message)
+        {
+            this.isFail = true;
+            this.nowStep = 0;
+            this.Dispatcher.Invoke(delegate
+            {
+                DpWork.instance.txtLoadName.Content = "安装失败";
+                MessageBox.Show("安装失败：" + message);
+            });
+        }
 
         void runChatBox()
         {
@@ -578,6 +593,7 @@ namespace CalvoTro.core.gbox
         public static string SOFT_HOST = "https://downloads.example/";
 
         public bool isFinish = false;
+        public bool isFail = false;
         public int nowStep = 0;//当前步骤.
         public Queue<int> workQueue = new Queue<int>();
 
