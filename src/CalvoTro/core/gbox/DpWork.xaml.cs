@@ -217,6 +217,11 @@ namespace CalvoTro.core.gbox
                 };
                 client.DownloadFileCompleted += (sender, e) =>
                 {
+                    if (e.Cancelled || e.Error != null)
+                    {
+                        this.failWork(e.Cancelled ? "下载已取消" : e.Error.Message);
+                        return;
+                    }
                     this.Dispatcher.Invoke(delegate
                     {
                         //完成.
