@@ -272,15 +272,17 @@ namespace CalvoTro.core.gbox
                         if (!theEntry.IsDirectory)
                         {
                             byte[] data = new byte[4096];
-                            FileStream streamWriter = File.Create(targetPath);
-                            int size;
-                            do
+                            using (FileStream streamWriter = File.Create(targetPath))
                             {
-                                size = s.Read(data, 0, data.Length);
-                                streamWriter.Write(data, 0, size);
-                            } while (size > 0);
+                                int size;
+                                do
+                                {
+                                    size = s.Read(data, 0, data.Length);
+                                    streamWriter.Write(data, 0, size);
+                                } while (size > 0);
 
-                            streamWriter.Close();
+                                streamWriter.Close();
+                            }
                         }
                     }
                     s.Close();
