@@ -42,13 +42,21 @@ namespace CalvoTro.core.gbox
 
         async Task<string> initWeb()
         {
-            webView = new WebView2();
-            this.AddChild(webView);
-            CoreWebView2Environment env = await CoreWebView2Environment.CreateAsync(null, LannevikConfig.WEB_CACHE_DIR, null);
-            await webView.EnsureCoreWebView2Async(env);
-            webView.CoreWebView2.Navigate(url + "?key=" + Math.Round(DateTime.Now.Ticks / 1000000000.0, 0).ToString());
-            webView.WebMessageReceived += CoreWebView2_WebMessageReceived;
-            return "ok";
+            try
+            {
+                webView = new WebView2();
+                this.AddChild(webView);
+                CoreWebView2Environment env = await CoreWebView2Environment.CreateAsync(null, LannevikConfig.WEB_CACHE_DIR, null);
+                await webView.EnsureCoreWebView2Async(env);
+                webView.CoreWebView2.Navigate(url + "?key=" + Math.Round(DateTime.Now.Ticks / 1000000000.0, 0).ToString());
+                webView.WebMessageReceived += CoreWebView2_WebMessageReceived;
+                return "ok";
+            }
+            catch (Exception err)
+            {
+                MessageBox.Show(err.Message);
+                return err.Message;
+            }
         }
 
         private void CoreWebView2_WebMessageReceived(object sender, CoreWebView2WebMessageReceivedEventArgs e)
