@@ -94,17 +94,16 @@ namespace CalvoTro.core.gbox
 
         void updateBtnEvent(Image btn, MouseButtonEventHandler handler)
         {
-            Image btnImg = btn as Image;
-            btnImg.Cursor = Cursors.Hand;
-            btnImg.MouseEnter += (sender, e) =>
+            btn.Cursor = Cursors.Hand;
+            btn.MouseEnter += (sender, e) =>
             {
-                btnImg.Opacity = 0.95;
+                btn.Opacity = 0.95;
             };
-            btnImg.MouseLeave += (sender, e) =>
+            btn.MouseLeave += (sender, e) =>
             {
-                btnImg.Opacity = 1;
+                btn.Opacity = 1;
             };
-            btnImg.MouseLeftButtonDown += handler;
+            btn.MouseLeftButtonDown += handler;
         }
 
 

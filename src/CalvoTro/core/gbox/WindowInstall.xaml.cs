@@ -44,17 +44,16 @@ namespace CalvoTro.core.gbox
         /// </summary>
         private void updateBtnEvent(System.Windows.Controls.Image btn, MouseButtonEventHandler handler)
         {
-            System.Windows.Controls.Image btnImg = (System.Windows.Controls.Image)btn;
-            btnImg.Cursor = Cursors.Hand;
-            btnImg.MouseEnter += delegate (object sender, MouseEventArgs e)
+            btn.Cursor = Cursors.Hand;
+            btn.MouseEnter += delegate (object sender, MouseEventArgs e)
             {
-                btnImg.Opacity = 0.95;
+                btn.Opacity = 0.95;
             };
-            btnImg.MouseLeave += delegate (object sender, MouseEventArgs e)
+            btn.MouseLeave += delegate (object sender, MouseEventArgs e)
             {
-                btnImg.Opacity = 1;
+                btn.Opacity = 1;
             };
-            btnImg.MouseLeftButtonDown += handler;
+            btn.MouseLeftButtonDown += handler;
 
 
         }
