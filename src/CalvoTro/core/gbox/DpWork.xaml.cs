@@ -189,8 +189,8 @@ namespace CalvoTro.core.gbox
             {
                 client.DownloadProgressChanged += (sender, e) =>
                 {
-                    double bytesIn = double.Parse(e.BytesReceived.ToString());
-                    double totalBytes = double.Parse(e.TotalBytesToReceive.ToString());
+                    double bytesIn = e.BytesReceived;
+                    double totalBytes = e.TotalBytesToReceive;
                     double percentage = bytesIn / totalBytes * 100;
 
                     double totMbytes = totalBytes / 1048576.0;

@@ -61,10 +61,10 @@ namespace CalvoTro.core.gbox
 
         private void CoreWebView2_WebMessageReceived(object sender, CoreWebView2WebMessageReceivedEventArgs e)
         {
-            Console.WriteLine("--->> " + e.WebMessageAsJson.ToString());
+            Console.WriteLine("--->> " + e.WebMessageAsJson);
             try
             {
-                JObject jo = JObject.Parse(e.WebMessageAsJson.ToString());
+                JObject jo = JObject.Parse(e.WebMessageAsJson);
                 int cmd = jo.GetValue("cmd").Value<int>();
                 if (cmd == 8)
                 {
