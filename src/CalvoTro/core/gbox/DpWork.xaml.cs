@@ -73,7 +73,7 @@ namespace CalvoTro.core.gbox
                             {
                                 string localZipPath = Path.Combine(LannevikConfig.INSTALL_DIR, "deepseeksrc.zip");
                                 // 解压
-                                this.unZipDpSourse(localZipPath);
+                                this.unZipDpSource(localZipPath);
                             });
                         }
                         else if (nowStep == 301)
@@ -89,7 +89,7 @@ namespace CalvoTro.core.gbox
                             Task.Run(() =>
                             {
                                 //大模型平台安装.
-                                this.doInstallOllma();
+                                this.doInstallOllama();
                             });
                         }
                         else if (nowStep == 303)
@@ -97,7 +97,7 @@ namespace CalvoTro.core.gbox
                             Task.Run(() =>
                             {
                                 //大数据资源包导入
-                                this.doPullDpSourse();
+                                this.doPullDpSource();
                             });
                         }
                         else if (nowStep == 666)
@@ -237,7 +237,7 @@ namespace CalvoTro.core.gbox
             }
         }
 
-        void unZipDpSourse(string zipFile)
+        void unZipDpSource(string zipFile)
         {
             try
             {
@@ -374,7 +374,7 @@ namespace CalvoTro.core.gbox
         }
 
 
-        void doInstallOllma()
+        void doInstallOllama()
         {
             try
             {
@@ -420,7 +420,7 @@ namespace CalvoTro.core.gbox
         }
 
 
-        void doPullDpSourse()
+        void doPullDpSource()
         {
 
             try
