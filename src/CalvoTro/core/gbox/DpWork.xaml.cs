@@ -280,8 +280,6 @@ namespace CalvoTro.core.gbox
                                     size = s.Read(data, 0, data.Length);
                                     streamWriter.Write(data, 0, size);
                                 } while (size > 0);
-
-                                streamWriter.Close();
                             }
                         }
                     }
